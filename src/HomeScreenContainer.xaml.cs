@@ -3,9 +3,7 @@ using EVRELIO.EXECUTOR.Subsystem.BusinessFramework;
 using EVRELIO.EXECUTOR.Subsystem.BusinessFramework.Managers;
 using EVRELIO.EXECUTOR.Subsystem.Workspace.PL.LicenseManagement;
 using EVRELIO.EXECUTOR.Utilities;
-using EVRELIO.EXECUTOR.Utilities.Communication.CommunicatorInterface;
 using EVRELIO.SNET.Common;
-using EVRELIO.SNET.EXECUTOR.Communication.Common.OLAPIUtilityData;
 using EVRELIO.SNET.Localization;
 using EVRELIO.SNET.Logger;
 using EVRELIO.SNET.Platform.Common.Entities;
@@ -112,6 +110,12 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                 case "CurrentCulture":
                     //for On the fly language change
                     LocalizeUIControls();
+                    break;
+                case "IsIfServiceAcceptingCommands":
+                    if (!ExecutorUIController.Instance.IsIfServiceAcceptingCommands)
+                    {
+                        UpdateUIToNotAcceptingCommandState();
+                    }
                     break;
                 default:
                     break;
@@ -538,7 +542,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         {
             try
             {
-                EVRELIO.EXECUTOR.Subsystem.BusinessFramework.Managers.ScreenManager.Instance.LoadScreenConfig("C:\\Users\\operator\\OneDrive\\Desktop\\New folder");
+                ExecutorUIController.Instance.LoadRunningProjectScreens();
                 UpdateUIForOpenProject();
                 SNETFaceExecutorContainer.Instance.CheckIfScreensAreAvailableForRemoteTerminal();
             }
@@ -636,7 +640,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                         // headers exactly. If no header matches, the visible tab is left as it is.
                         TabItem targetTabItem = SNETFaceExecutorContainer.Instance.tbCtrlScreenTabs.Items
                                                         .Cast<TabItem>()?
-                                                        .FirstOrDefault(x => x.Header.ToString() == selectedScreenName);
+                                                        .FirstOrDefault(x => ((x.Header as TextBlock)?.Text ?? x.Header.ToString()) == selectedScreenName);
                         if (targetTabItem != null)
                         {
                             int menuItemIndex = SNETFaceExecutorContainer.Instance.tbCtrlScreenTabs.Items.IndexOf(targetTabItem);

@@ -91,7 +91,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         /// Shows the Login Window
         /// </summary>
         /// <param name="isAutoLogin">true - if user has enabled AutoLogin</param>
-        /// <returns>true - if Login Window is shown</returns>
+        /// <returns>true - if a user has logged in</returns>
         public bool ShowLoginWindow(bool isAutoLogin, LoginWindowSource loginWindowSource)
         {
             Topmost = true;
@@ -99,8 +99,9 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
 
             DoubleAnimation opacityAnimation = new DoubleAnimation(1, TimeSpan.FromSeconds(1));
             BeginAnimation(OpacityProperty, opacityAnimation);
+            ShowDialog();
             AutoHideLoginWinHelper.AutoLogOffEvent -= LoginWindow_Inactive;
-            return true;
+            return ExecutorApplicationSettings.Instance.Username != null;
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
 using EVRELIO.EXECUTOR.Subsystem.BusinessFramework;
-using EVRELIO.EXECUTOR.Subsystem.BusinessFramework.DataContract;
 using EVRELIO.SNET.Common;
 using EVRELIO.SNETFACE.SNETFaceFramework.Entities.PL;
 using EVRELIO.SNETFACE.SNETFaceFramework;
@@ -125,9 +124,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                     {
                         Directory.CreateDirectory(ExecutorUIController.Instance.ScreenshotPath[screen.ScreenId]);
                     }
-                    // OpenWrite does not truncate, so a smaller new PNG leaves trailing bytes of
-                    // the older file.
-                    using (var fs = System.IO.File.OpenWrite(Path.Combine(ExecutorUIController.Instance.ScreenshotPath[screen.ScreenId], screen.ScreenId + ".png")))
+                    using (var fs = System.IO.File.Create(Path.Combine(ExecutorUIController.Instance.ScreenshotPath[screen.ScreenId], screen.ScreenId + ".png")))
                     {
                         pngEncoder.Save(fs);
                     }

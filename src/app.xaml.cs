@@ -212,6 +212,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             try
             {
                 var mainWindow = new MainWindow();
+                ShutdownMode = ShutdownMode.OnMainWindowClose;
                 mainWindow.Show();
                 mainWindow.Activate();
             }

@@ -406,6 +406,8 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             {
                 _ProductNameList.Add(ProductName.SiOVIEW);
             }
+            this.cboxProductVersion.ItemsSource = Utility.GetEnumDictionary<ProductVersion?>(this._ProductVersionList, "ProductVersion_");
+            this.cboxProductName.ItemsSource = Utility.GetEnumDictionary<ProductName?>(this._ProductNameList, "ProductName_");
         }
         #endregion
 

@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using EVRELIO.EXECUTOR.Subsystem.BusinessFramework;
+using EVRELIO.EXECUTOR.Subsystem.BusinessFramework.Managers;
+using EVRELIO.EXECUTOR.Utilities;
+using EVRELIO.SNET.Localization;
+using Xunit;
+
+namespace ExecutorWorkspace.Tests
+{
+    [Collection("Executor")]
+    public class SettingsTests
+    {
+        [Fact]
+        public void CultureChangeSwitchesTheStringsAndIsRaisedOnBoth()
+        {
+            ExecutorUIController controller = ExecutorUIController.Instance;
+            string culture = controller.CurrentCulture;
+            var settingsChanges = new List<string>();
+            var controllerChanges = new List<string>();
+            ExecutorApplicationSettings.Instance.PropertyChanged += (sender, e) => settingsChanges.Add(e.PropertyName);
+            controller.PropertyChanged += (sender, e) => controllerChanges.Add(e.PropertyName);
+            try
+            {
+                controller.CurrentCulture = "de-DE";
+
+                Assert.Equal(ExecutorFilePathBuilder.GetLocalizationFileFullPath("de-DE"), LocalizationManager.ResourceFile);
+                Assert.Equal("Benutzername", LocalizationManager.GetString("Username"));
+                Assert.Equal("de-DE", ExecutorApplicationSettings.Instance.CurrentCulture);
+                Assert.Contains("CurrentCulture", settingsChanges);
+                Assert.Contains("CurrentCulture", controllerChanges);
+            }
+            finally
+            {
+                controller.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void SavedStartUpProjectIsReadBack()
+        {
+            ProjectManager.Instance.SaveAutoStartProjectId("301");
+            Assert.Equal("301", ProjectManager.Instance.GetSavedAutoStartProjectId());
+
+            ProjectManager.Instance.SaveAutoStartProjectId(null);
+            Assert.Null(ProjectManager.Instance.GetSavedAutoStartProjectId());
+        }
+
+        [Fact]
+        public void RegistrationKeysDifferByAliasAndHideAliasAndId()
+        {
+            string first = LicenceKeyManager.Instance.EncryptRegistrationKeyData(
+                new RegistrationKeyMetadata { ProjectAliasName = "PlantNorth", ProjectUniqueId = "00155D012345" });
+            string second = LicenceKeyManager.Instance.EncryptRegistrationKeyData(
+                new RegistrationKeyMetadata { ProjectAliasName = "PlantSouth", ProjectUniqueId = "00155D012345" });
+
+            Assert.NotEqual(first, second);
+            foreach (string key in new[] { first, second })
+            {
+                Assert.DoesNotContain("Plant", key);
+                Assert.DoesNotContain("00155D012345", key);
+            }
+        }
+    }
+}

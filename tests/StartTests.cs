@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.IO;
+using EVRELIO.EXECUTOR.Subsystem.BusinessFramework;
+using EVRELIO.EXECUTOR.Subsystem.BusinessFramework.Managers;
+using EVRELIO.EXECUTOR.Utilities;
+using EVRELIO.SNET.Common;
+using EVRELIO.SNET.Framework.PL.Controller;
+using Xunit;
+
+namespace ExecutorWorkspace.Tests
+{
+    [Collection("Executor")]
+    public class StartTests
+    {
+        [Fact]
+        public void SettingsFileLoadsIntoTheSettingsAndSavesBackWhereItCameFrom()
+        {
+            ExecutorApplicationSettings settings = ExecutorApplicationSettings.Instance;
+            string folderPath = ExecutorTestFixture.NewTemporaryFolder();
+            string settingsFilePath = Path.Combine(folderPath, "Settings.xml");
+            int sessionTimeout = settings.SessionTimeoutIntervalInMin;
+            try
+            {
+                Assert.False(ExecutorUIController.Instance.InitializeExecutorApplicationSettings(Path.Combine(folderPath, "Missing.xml")));
+                File.WriteAllText(Path.Combine(folderPath, "Broken.xml"), "<ExecutorApplicationSettings>");
+                Assert.False(ExecutorUIController.Instance.InitializeExecutorApplicationSettings(Path.Combine(folderPath, "Broken.xml")));
+
+                settings.SessionTimeoutIntervalInMin = 7;
+                settings.Save(settingsFilePath);
+                settings.SessionTimeoutIntervalInMin = 9;
+                var changes = new List<string>();
+                settings.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
+                Assert.True(ExecutorUIController.Instance.InitializeExecutorApplicationSettings(settingsFilePath));
+                Assert.Equal(7, settings.SessionTimeoutIntervalInMin);
+                Assert.Contains("SessionTimeoutIntervalInMin", changes);
+
+                settings.SessionTimeoutIntervalInMin = 11;
+                ExecutorUIController.Instance.SaveExecutorAppSettingsToFile();
+                settings.SessionTimeoutIntervalInMin = 3;
+                Assert.True(ExecutorUIController.Instance.InitializeExecutorApplicationSettings(settingsFilePath));
+                Assert.Equal(11, settings.SessionTimeoutIntervalInMin);
+            }
+            finally
+            {
+                settings.SessionTimeoutIntervalInMin = sessionTimeout;
+                Directory.Delete(folderPath, true);
+            }
+        }
+
+        [Fact]
+        public void ProjectUniqueIdDecryptsToWhatWasEncrypted()
+        {
+            string encrypted = LicenceKeyManager.Instance.EncrypyProjectUniqueId("0A1B2C3D4E5F");
+
+            Assert.NotEqual("0A1B2C3D4E5F", encrypted);
+            Assert.Equal("0A1B2C3D4E5F", LicenceKeyManager.Instance.DecryptProjectUniqueId(encrypted));
+        }
+
+        [Fact]
+        public void PrivilegesComeFromThePrivilegesFileAndResetPutsThemBack()
+        {
+            ExecutorApplicationSettings settings = ExecutorApplicationSettings.Instance;
+            string privilegesFilePath = ExecutorFilePathBuilder.GetExecutorSecurityPrivilegesBinaryFilePath();
+            try
+            {
+                InitializeSecurity();
+                Assert.True(settings.SwitchToRunModePrivilege);
+                settings.SwitchToRunModePrivilege = false;
+                settings.ResetAllPrivileges();
+                Assert.True(settings.SwitchToRunModePrivilege);
+
+                Directory.CreateDirectory(Path.GetDirectoryName(privilegesFilePath));
+                File.WriteAllLines(privilegesFilePath, new[] { "SwitchToRunMode=false", "SlavePreparation=true" });
+                InitializeSecurity();
+                Assert.False(settings.SwitchToRunModePrivilege);
+                Assert.True(settings.SlavePreparationPrivilege);
+            }
+            finally
+            {
+                File.Delete(privilegesFilePath);
+                InitializeSecurity();
+            }
+        }
+
+        [Fact]
+        public void NothingRegisteredFailsTheInstalledProductCheck()
+        {
+            Assert.False(LicenseManager.Instance.LoadAndValidateRegistryData(ProductName.ScreenViewer));
+            Assert.Equal(ProductVersion.None, ExecutorRegistryUtility.GetProductVersion());
+        }
+
+        [Fact]
+        public void StartArgumentsSelectTheModeThatStartupEndsIn()
+        {
+            Assert.Equal("Run", ExecutorApplication.GetExecutionMode(new string[0]));
+            Assert.Equal("Run", ExecutorApplication.GetExecutionMode(new[] { "auto" }));
+            Assert.Equal("Run", ExecutorApplication.GetExecutionMode(new[] { "Device1" }));
+            Assert.Equal("Simulation", ExecutorApplication.GetExecutionMode(new[] { "Device1", @"C:\Settings.xml" }));
+            Assert.Equal("Run", ExecutorApplication.GetExecutionMode(new[] { "Device1", "auto" }));
+            Assert.Equal(new[] { @"C:\Program Files\ExecutorWorkspace.exe", "Device1", "settings.xml" },
+                ExecutorApplication.SplitCommandLine("\"C:\\Program Files\\ExecutorWorkspace.exe\" Device1  settings.xml"));
+        }
+
+        private static void InitializeSecurity()
+        {
+            SecurityManager.Instance.Load();
+            SecurityManager.Instance.SecurityAgent.InitializeExecutorSubsystem(ExecutorFilePathBuilder.GetUserSessionsBinaryFilePath(),
+                ExecutorFilePathBuilder.GetSecurityConfigurationBinaryFilePath(),
+                ExecutorFilePathBuilder.GetExecutorSecurityPrivilegesBinaryFilePath());
+        }
+    }
+}
