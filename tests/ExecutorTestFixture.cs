@@ -26,6 +26,14 @@ namespace ExecutorWorkspace.Tests
         public void Dispose()
         {
             Directory.Delete(ExecutorFilePathBuilder.DataRootPath, true);
+            string executorFolderPath = Path.GetDirectoryName(ExecutorFilePathBuilder.DataRootPath);
+            foreach (string folderPath in new[] { executorFolderPath, Path.GetDirectoryName(executorFolderPath) })
+            {
+                if (Directory.GetFileSystemEntries(folderPath).Length == 0)
+                {
+                    Directory.Delete(folderPath);
+                }
+            }
         }
 
         /// <summary>
@@ -65,13 +73,15 @@ namespace ExecutorWorkspace.Tests
     }
 
     /// <summary>
-    /// Keeps one registry value of HKLM and puts it back as it was when disposed.
+    /// Keeps one registry value of HKLM and puts it back as it was when disposed; keys that did not
+    /// exist are removed again.
     /// </summary>
     public sealed class RegistryValueSnapshot : IDisposable
     {
         private readonly string _KeyPath;
         private readonly string _ValueName;
         private readonly object _Value;
+        private readonly string _MissingKeyPath;
 
         public RegistryValueSnapshot(string keyPath, string valueName)
         {
@@ -81,10 +91,24 @@ namespace ExecutorWorkspace.Tests
             {
                 _Value = key?.GetValue(valueName);
             }
+            string[] parts = keyPath.Split('\\');
+            for (int i = 1; i <= parts.Length && _MissingKeyPath == null; i++)
+            {
+                string path = string.Join("\\", parts, 0, i);
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path))
+                {
+                    _MissingKeyPath = key == null ? path : null;
+                }
+            }
         }
 
         public void Dispose()
         {
+            if (_MissingKeyPath != null)
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(_MissingKeyPath, false);
+                return;
+            }
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(_KeyPath))
             {
                 if (_Value == null)

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using EVRELIO.EXECUTOR.Subsystem.BusinessFramework.Managers;
 
@@ -13,7 +11,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.BusinessFramework
     /// settings file holds; the others live only while the program runs. Every change is raised
     /// through PropertyChanged.
     /// </summary>
-    public class ExecutorApplicationSettings : INotifyPropertyChanged
+    public class ExecutorApplicationSettings : NotifyPropertyChangedBase
     {
         private static readonly ExecutorApplicationSettings _Instance = new ExecutorApplicationSettings();
         private string _ExecutionMode = "Run";
@@ -33,8 +31,6 @@ namespace EVRELIO.EXECUTOR.Subsystem.BusinessFramework
         private int _RunningTasksCount;
         private bool _SwitchToRunModePrivilege;
         private bool _SlavePreparationPrivilege;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public static ExecutorApplicationSettings Instance
         {
@@ -119,21 +115,6 @@ namespace EVRELIO.EXECUTOR.Subsystem.BusinessFramework
                     yield return property;
                 }
             }
-        }
-
-        private void SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-        {
-            if (EqualityComparer<T>.Default.Equals(field, value))
-            {
-                return;
-            }
-            field = value;
-            OnPropertyChanged(propertyName);
-        }
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

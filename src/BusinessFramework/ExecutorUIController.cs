@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using EVRELIO.EXECUTOR.Subsystem.BusinessFramework.Managers;
 using EVRELIO.EXECUTOR.Subsystem.Workspace.PL.LicenseManagement;
 using EVRELIO.EXECUTOR.Utilities;
@@ -21,7 +19,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.BusinessFramework
     /// screens and variables, the IF-service timers and the settings file. Username and
     /// CurrentCulture stand in the settings; their changes are raised here too.
     /// </summary>
-    public class ExecutorUIController : INotifyPropertyChanged
+    public class ExecutorUIController : NotifyPropertyChangedBase
     {
         private static readonly ExecutorUIController _Instance = new ExecutorUIController();
         private string _SettingsFilePath;
@@ -43,8 +41,6 @@ namespace EVRELIO.EXECUTOR.Subsystem.BusinessFramework
                 }
             };
         }
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public static ExecutorUIController Instance
         {
@@ -306,8 +302,12 @@ namespace EVRELIO.EXECUTOR.Subsystem.BusinessFramework
             CloseProject();
         }
 
+        /// <summary>
+        /// Closes the executor, then shuts the machine down.
+        /// </summary>
         public void ShutDownComputer()
         {
+            CloseExecutor();
             Process.Start(new ProcessStartInfo("shutdown", "/s /t 0") { CreateNoWindow = true, UseShellExecute = false });
         }
 
@@ -315,21 +315,6 @@ namespace EVRELIO.EXECUTOR.Subsystem.BusinessFramework
         {
             ScreenManager.Instance.LoadScreenConfig(ProjectManager.Instance.GetCompiledScreensFolderPath(projectId));
             ScreenNames = ScreenManager.Instance.GetScreenConfiguration().ScreenCollection.Values.Select(screen => screen.Name).ToList();
-        }
-
-        private void SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-        {
-            if (EqualityComparer<T>.Default.Equals(field, value))
-            {
-                return;
-            }
-            field = value;
-            OnPropertyChanged(propertyName);
-        }
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }
