@@ -26,6 +26,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         private const string IPV4_IP_ADDERSS_PATTERN = "^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$";
         private static LoginWindow _Instance = null;
         private Action _HideLoginWindow;
+        private bool _IsUserLoggedIn;
         public static LoginWindow Instance
         {
             get
@@ -95,13 +96,14 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         public bool ShowLoginWindow(bool isAutoLogin, LoginWindowSource loginWindowSource)
         {
             Topmost = true;
+            _IsUserLoggedIn = false;
             ActionToBeTakenOnLoginSource(loginWindowSource);
 
             DoubleAnimation opacityAnimation = new DoubleAnimation(1, TimeSpan.FromSeconds(1));
             BeginAnimation(OpacityProperty, opacityAnimation);
             ShowDialog();
             AutoHideLoginWinHelper.AutoLogOffEvent -= LoginWindow_Inactive;
-            return ExecutorApplicationSettings.Instance.Username != null;
+            return _IsUserLoggedIn;
         }
 
         /// <summary>
@@ -137,6 +139,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
 
                         AutoHideLoginWinHelper.AutoLogOffEvent -= LoginWindow_Inactive;
                         Instance.Closing -= LoginWindow_Closing;
+                        _IsUserLoggedIn = true;
                         Instance.Hide();
                         ExecutorApplicationSettings.Instance.Username = userName;
                     }
