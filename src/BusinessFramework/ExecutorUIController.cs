@@ -63,7 +63,6 @@ namespace EVRELIO.EXECUTOR.Subsystem.BusinessFramework
         public string Username
         {
             get { return ExecutorApplicationSettings.Instance.Username; }
-            set { ExecutorApplicationSettings.Instance.Username = value; }
         }
 
         /// <summary>
