@@ -116,6 +116,11 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                     {
                         UpdateUIToNotAcceptingCommandState();
                     }
+                    else
+                    {
+                        grdConnectIfService.Visibility = Visibility.Hidden;
+                        projectListStackPanel.Visibility = Visibility.Visible;
+                    }
                     break;
                 default:
                     break;
@@ -542,9 +547,13 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         {
             try
             {
-                ExecutorUIController.Instance.LoadRunningProjectScreens();
-                UpdateUIForOpenProject();
-                SNETFaceExecutorContainer.Instance.CheckIfScreensAreAvailableForRemoteTerminal();
+                ProjectIDNameInfo runningProject = ExecutorUIController.Instance.GetRunningProject();
+                if (runningProject != null)
+                {
+                    ShowProjectUI(runningProject.ProjectID, runningProject.ProjectName);
+                    UpdateUIForOpenProject();
+                    SNETFaceExecutorContainer.Instance.CheckIfScreensAreAvailableForRemoteTerminal();
+                }
             }
             catch (System.Exception ex)
             {

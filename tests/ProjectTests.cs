@@ -51,44 +51,48 @@ namespace ExecutorWorkspace.Tests
         }
 
         [Fact]
-        public void IfServiceListsItsProjectsAndZipsTheRequestedCompiledScreens()
+        public void ProjectsFromTheIfServiceInstallThroughTheImport()
         {
             string serviceFolderPath = ExecutorTestFixture.NewTemporaryFolder();
+            string extractFolderPath = ExecutorTestFixture.NewTemporaryFolder();
             int port = GetFreePort();
             try
             {
+                // The service's layout: ProjectInfo.json beside Compiled Screens; project 8 is not compiled.
                 ExecutorTestFixture.WriteCompiledProject(Path.Combine(serviceFolderPath, "A"), 7, "Mixer");
-                ExecutorTestFixture.WriteCompiledProject(Path.Combine(serviceFolderPath, "B"), 9, "Filler");
+                File.Move(Path.Combine(serviceFolderPath, "A", "Compiled Screens", "ProjectInfo.json"), Path.Combine(serviceFolderPath, "A", "ProjectInfo.json"));
                 Directory.CreateDirectory(Path.Combine(serviceFolderPath, "C"));
                 File.WriteAllText(Path.Combine(serviceFolderPath, "C", "ProjectInfo.json"), "{\"ProjectId\": 8, \"ProjectName\": \"Draft\"}");
-                foreach (string name in new[] { "A", "B" })
-                {
-                    File.Copy(Path.Combine(serviceFolderPath, name, "Compiled Screens", "ProjectInfo.json"), Path.Combine(serviceFolderPath, name, "ProjectInfo.json"));
-                }
 
                 using (var host = new IfServiceHost(serviceFolderPath, "127.0.0.1", port))
                 {
                     host.Start();
                     Stream projectList = CommunicationHelperManager.Instance.DownloadProjectConfigurationFile("127.0.0.1", port.ToString());
                     var configuration = (ProjectsConfiguration)new XmlSerializer(typeof(ProjectsConfiguration)).Deserialize(projectList);
-                    Stream zip = CommunicationHelperManager.Instance.DownloadCompiledScreenFiles("127.0.0.1", port.ToString(), "[\"7\",\"9\"]");
+                    Stream zip = CommunicationHelperManager.Instance.DownloadCompiledScreenFiles("127.0.0.1", port.ToString(), "[\"7\"]");
 
-                    Assert.Equal(new long[] { 7, 9 }, configuration.ProjectCollection.Values
-                        .Where(project => project.ProjectCompilationTime != null).Select(project => project.ProjectId).OrderBy(id => id));
+                    Assert.NotNull(configuration.ProjectCollection[7].ProjectCompilationTime);
                     Assert.Null(configuration.ProjectCollection[8].ProjectCompilationTime);
+                    // As the Add Project window does: extract, move Compiled Screens_<id> to <id>/Compiled Screens, import.
                     using (var archive = new ZipArchive(zip))
                     {
-                        var entryNames = archive.Entries.Select(entry => entry.FullName).ToList();
-                        Assert.Contains("Compiled Screens_7/ProjectInfo.json", entryNames);
-                        Assert.Contains("Compiled Screens_9/Screen1/Screen.json", entryNames);
-                        Assert.DoesNotContain(entryNames, name => name.StartsWith("Compiled Screens_8"));
+                        archive.ExtractToDirectory(extractFolderPath);
                     }
+                    Directory.CreateDirectory(Path.Combine(extractFolderPath, "7"));
+                    Directory.Move(Path.Combine(extractFolderPath, "Compiled Screens_7"), Path.Combine(extractFolderPath, "7", "Compiled Screens"));
+                    List<ProjectIDNameInfo> imported = ProjectManager.Instance.ImportSelectedProjects(extractFolderPath,
+                        new List<ProjectIDNameInfo> { new ProjectIDNameInfo { ProjectID = "7", ProjectName = "Mixer" } }, null);
+
+                    Assert.Equal(new[] { "7" }, imported.Select(project => project.ProjectID));
+                    Assert.Contains(ProjectManager.Instance.GetAvailableProjectsInfo(), project => project.ProjectID == "7" && project.ProjectName == "Mixer");
                 }
                 Assert.Same(Stream.Null, CommunicationHelperManager.Instance.DownloadProjectConfigurationFile("127.0.0.1", port.ToString()));
             }
             finally
             {
                 Directory.Delete(serviceFolderPath, true);
+                Directory.Delete(extractFolderPath, true);
+                ProjectManager.Instance.DeleteProject("7");
             }
         }
 

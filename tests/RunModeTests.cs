@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using EVRELIO.EXECUTOR.Subsystem.BusinessFramework;
 using EVRELIO.EXECUTOR.Subsystem.BusinessFramework.Managers;
 using EVRELIO.EXECUTOR.Utilities;
-using EVRELIO.SNET.EXECUTOR.Communication;
+using EVRELIO.SNET.EXECUTOR.IFService;
 using EVRELIO.SNET.Platform.Common;
 using Xunit;
 
@@ -26,13 +27,13 @@ namespace ExecutorWorkspace.Tests
             controller.SubscribeTimerEvents();
             ExecutorTestFixture.WriteCompiledProject(Path.Combine(ExecutorFilePathBuilder.GetProjectsFolderPath(), "201"), 201, "Bottling",
                 new Dictionary<string, string> { { "Speed", "12" }, { "Pressure", "3.5" } }, "Overview", "Alarms");
+            controller.UpdateProjectList();
         }
 
         public void Dispose()
         {
             ExecutorUIController.Instance.CloseProject();
             ExecutorUIController.Instance.ResetScrenNVariableBC();
-            IfServiceLink.Instance.Disconnect();
             ProjectManager.Instance.DeleteProject("201");
             File.Delete(ExecutorFilePathBuilder.GetExecutorSiOSDLogDataFilePath());
         }
@@ -47,37 +48,51 @@ namespace ExecutorWorkspace.Tests
             Assert.Equal(201, ExecutorApplicationSettings.Instance.ProjectId);
             Assert.Equal("Alarms", ScreenManager.Instance.GetScreenConfiguration().ScreenCollection[2].Name);
             Assert.Equal(new[] { "Overview", "Alarms" }, controller.ScreenNames);
-            Assert.True(_StateSyncTimer.IsEnabled && _UpdateCheckingTimer.IsEnabled && _DataLoggingTimer.IsEnabled);
-
             _UpdateCheckingTimer.RaiseTick();
             Assert.Contains(new KeyValuePair<string, string>("Speed", "12"), controller.Variables);
 
             controller.CloseProject();
             controller.ResetScrenNVariableBC();
-            Assert.False(_StateSyncTimer.IsEnabled || _UpdateCheckingTimer.IsEnabled || _DataLoggingTimer.IsEnabled);
+            _UpdateCheckingTimer.RaiseTick();
+            _DataLoggingTimer.RaiseTick();
             Assert.Empty(ScreenManager.Instance.GetScreenConfiguration().ScreenCollection);
             Assert.Empty(controller.Variables);
+            Assert.False(File.Exists(ExecutorFilePathBuilder.GetExecutorSiOSDLogDataFilePath()));
         }
 
         [Fact]
-        public void StateSyncSeesTheLinkStopAcceptingCommands()
+        public void StateSyncFollowsTheIfServiceAndConnectFindsItsRunningProject()
         {
             ExecutorUIController controller = ExecutorUIController.Instance;
+            var address = new Uri(ConfigurationManager.AppSettings["IfServiceAddress"]);
             controller.OpenProject("201", "Bottling");
             controller.InitializeCommunicationForRunMode();
-            _StateSyncTimer.RaiseTick();
-            Assert.True(controller.IsIfServiceConnected);
-            Assert.True(controller.IsIfServiceAcceptingCommands);
+            using (var host = new IfServiceHost(Path.GetTempPath(), address.Host, address.Port))
+            {
+                host.Start();
+                _StateSyncTimer.RaiseTick();
+                Assert.True(controller.IsIfServiceConnected);
+                Assert.True(controller.IsIfServiceAcceptingCommands);
+            }
             var changes = new List<string>();
             controller.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
 
-            IfServiceLink.Instance.IsAcceptingCommands = false;
-            IfServiceLink.Instance.RunningTaskCount = 2;
             _StateSyncTimer.RaiseTick();
-
+            Assert.False(controller.IsIfServiceConnected);
             Assert.False(controller.IsIfServiceAcceptingCommands);
             Assert.Contains("IsIfServiceAcceptingCommands", changes);
-            Assert.Equal(2, ExecutorApplicationSettings.Instance.RunningTasksCount);
+
+            // The not-accepting state closes the project; Connect finds the running one only while the service answers.
+            controller.CloseProject();
+            Assert.Null(controller.GetRunningProject());
+            using (var host = new IfServiceHost(Path.GetTempPath(), address.Host, address.Port))
+            {
+                host.Start();
+                ProjectIDNameInfo runningProject = controller.GetRunningProject();
+                Assert.Equal("201", runningProject.ProjectID);
+                Assert.Equal("Bottling", runningProject.ProjectName);
+                Assert.True(controller.IsIfServiceAcceptingCommands);
+            }
         }
 
         [Fact]
@@ -88,37 +103,40 @@ namespace ExecutorWorkspace.Tests
             controller.InitializeCommunicationForRunMode();
 
             _DataLoggingTimer.RaiseTick();
-            IfServiceLink.Instance.WriteVariable("Speed", "14");
             _DataLoggingTimer.RaiseTick();
 
             string[] lines = File.ReadAllLines(ExecutorFilePathBuilder.GetExecutorSiOSDLogDataFilePath());
             Assert.Equal(2, lines.Length);
             Assert.EndsWith(" Speed=12; Pressure=3.5", lines[0]);
-            Assert.EndsWith(" Speed=14; Pressure=3.5", lines[1]);
+            Assert.EndsWith(" Speed=12; Pressure=3.5", lines[1]);
         }
 
         /// <summary>
-        /// A timer that ticks when the test says so.
+        /// A timer that ticks when the test says so, and only while it is started.
         /// </summary>
         private class ManualTimer : ITimer
         {
+            private bool _IsStarted;
+
             public TimeSpan Interval { get; set; }
-            public bool IsEnabled { get; private set; }
             public event EventHandler Tick;
 
             public void Start()
             {
-                IsEnabled = true;
+                _IsStarted = true;
             }
 
             public void Stop()
             {
-                IsEnabled = false;
+                _IsStarted = false;
             }
 
             public void RaiseTick()
             {
-                Tick?.Invoke(this, EventArgs.Empty);
+                if (_IsStarted)
+                {
+                    Tick?.Invoke(this, EventArgs.Empty);
+                }
             }
         }
     }

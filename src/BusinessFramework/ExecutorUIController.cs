@@ -207,11 +207,18 @@ namespace EVRELIO.EXECUTOR.Subsystem.BusinessFramework
         }
 
         /// <summary>
-        /// Loads the compiled screens of the project that the IF service reports as running.
+        /// Asks the IF service for its state. While it accepts commands, returns the project that it
+        /// runs; otherwise null.
         /// </summary>
-        public void LoadRunningProjectScreens()
+        public ProjectIDNameInfo GetRunningProject()
         {
-            LoadScreens(IfServiceLink.Instance.RunningProjectId.ToString());
+            SynchronizeIfServiceState();
+            if (!IsIfServiceAcceptingCommands)
+            {
+                return null;
+            }
+            string projectId = IfServiceLink.Instance.RunningProjectId.ToString();
+            return new ProjectIDNameInfo { ProjectID = projectId, ProjectName = ProjectList[projectId] };
         }
 
         /// <summary>
@@ -255,6 +262,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.BusinessFramework
         /// </summary>
         public void SynchronizeIfServiceState()
         {
+            IfServiceLink.Instance.RefreshState();
             IsIfServiceConnected = IfServiceLink.Instance.IsConnected;
             IsIfServiceAcceptingCommands = IfServiceLink.Instance.IsAcceptingCommands;
             RunningTaskCount = IfServiceLink.Instance.RunningTaskCount;

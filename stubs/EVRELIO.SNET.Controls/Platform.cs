@@ -26,8 +26,6 @@ namespace EVRELIO.SNET.Platform.WPF
             set { timer.Interval = value; }
         }
 
-        public bool IsEnabled => timer.IsEnabled;
-
         public void Start()
         {
             timer.Start();

@@ -69,8 +69,6 @@ namespace EVRELIO.SNET.Platform.Common
     {
         TimeSpan Interval { get; set; }
 
-        bool IsEnabled { get; }
-
         event EventHandler Tick;
 
         void Start();

@@ -20,7 +20,7 @@ namespace EVRELIO.SNET.EXECUTOR.IFService
             using (var host = new IfServiceHost(args[0], args[1], port))
             {
                 host.Start();
-                Console.WriteLine("IF service serving " + args[0] + " on " + host.Prefix + "; press Enter to stop.");
+                Console.WriteLine("IF service serving " + args[0] + " on http://" + args[1] + ":" + args[2] + "/; press Enter to stop.");
                 if (Console.ReadLine() == null)
                 {
                     // No console input (e.g. started by another program): serve until the process ends.
