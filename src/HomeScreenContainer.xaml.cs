@@ -48,6 +48,8 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             DataContext = ExecutorUIController.Instance;
             _IsSetupRunSuccess = false;
             InitHomeScreenUIControls();
+            // Queued, because the container that holds this control is still being built.
+            Dispatcher.BeginInvoke((System.Action)LocalizeUIControls);
             // Both handlers are attached to singletons for the life of this control.
             ExecutorApplicationSettings.Instance.PropertyChanged += ExecutorAppSettings_PropertyChanged;
             ExecutorUIController.Instance.PropertyChanged += ExecutorUIController_PropertyChanged;
@@ -623,6 +625,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             // handler compares against it when the next user logs in.
             ExecutorApplicationSettings.Instance.PreviousLoggedInUser = ExecutorApplicationSettings.Instance.Username;
             ExecutorApplicationSettings.Instance.ResetAllPrivileges();
+            ExecutorApplicationSettings.Instance.Username = null;
             LoginWindow.Instance.Hide();
 
             if (LoginWindow.Instance.ShowLoginWindow(false, LoginWindowSource.AfterLogout))

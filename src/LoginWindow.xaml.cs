@@ -76,6 +76,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         {
             CheckCapsLockStatus();
             PreviewKeyDown += LoginWindow_PreviewKeyDown;
+            LocalizeUIControls();
         }
 
         private void LoginWindow_Loaded(object sender, RoutedEventArgs e)

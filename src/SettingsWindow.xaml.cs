@@ -71,7 +71,9 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
             if (!int.TryParse(txtSessionTimeout.Text, out int sessionTimeout) || sessionTimeout <= 0
-                || !int.TryParse(txtLoginTimeout.Text, out int loginTimeout) || loginTimeout <= 0)
+                || sessionTimeout > WindowInactivityHelper.MAX_HIDE_WIN_TIME_IN_MIN
+                || !int.TryParse(txtLoginTimeout.Text, out int loginTimeout) || loginTimeout <= 0
+                || loginTimeout > WindowInactivityHelper.MAX_HIDE_WIN_TIME_IN_MIN)
             {
                 ExecutorMessageBox.ShowMessage(LocalizationManager.GetString("Msg_Invalid_Timeout"), Title,
                     MessageBoxButtons.OK, MessageBoxImage.Error, this);

@@ -94,7 +94,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                 VisconParameterBase.IsEditMode = false;
                 // "auto" anywhere in the arguments selects Run. Otherwise the first argument is
                 // the screen device name and the mode is Simulation. With no arguments the mode
-                // stays as loaded and the device name stays empty.
+                // stays as it is and the device name stays empty.
                 if (e.Args.Length > 0)
                 {
                     if (e.Args.Contains("auto"))

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using EVRELIO.EXECUTOR.Subsystem.BusinessFramework;
 using EVRELIO.EXECUTOR.Subsystem.BusinessFramework.Managers;
@@ -33,6 +34,17 @@ namespace ExecutorWorkspace.Tests
             {
                 controller.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void TheLongestTimeoutTheSettingsWindowAcceptsStartsTheInactivityTimer()
+        {
+            var helper = new WindowInactivityHelper { HideWinTime = TimeSpan.FromMinutes(WindowInactivityHelper.MAX_HIDE_WIN_TIME_IN_MIN) };
+
+            helper.StartInactivityTimer();
+
+            Assert.True(helper.IsTimerStarted);
+            helper.StopInactivityTimer();
         }
 
         [Fact]

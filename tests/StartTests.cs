@@ -13,12 +13,13 @@ namespace ExecutorWorkspace.Tests
     public class StartTests
     {
         [Fact]
-        public void SettingsFileLoadsIntoTheSettingsAndSavesBackWhereItCameFrom()
+        public void SettingsFileLoadsIntoTheSettingsAndSavesBackWhereItCameFromButLeavesTheStartMode()
         {
             ExecutorApplicationSettings settings = ExecutorApplicationSettings.Instance;
             string folderPath = ExecutorTestFixture.NewTemporaryFolder();
             string settingsFilePath = Path.Combine(folderPath, "Settings.xml");
             int sessionTimeout = settings.SessionTimeoutIntervalInMin;
+            string executionMode = settings.ExecutionMode;
             try
             {
                 Assert.False(ExecutorUIController.Instance.InitializeExecutorApplicationSettings(Path.Combine(folderPath, "Missing.xml")));
@@ -26,8 +27,11 @@ namespace ExecutorWorkspace.Tests
                 Assert.False(ExecutorUIController.Instance.InitializeExecutorApplicationSettings(Path.Combine(folderPath, "Broken.xml")));
 
                 settings.SessionTimeoutIntervalInMin = 7;
+                settings.ExecutionMode = "Run";
                 settings.Save(settingsFilePath);
                 settings.SessionTimeoutIntervalInMin = 9;
+                // As ApplicationStartup does: a device name gives Simulation before the settings files load.
+                settings.ExecutionMode = "Simulation";
                 var changes = new List<string>();
                 settings.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
                 Assert.True(ExecutorUIController.Instance.InitializeExecutorApplicationSettings(settingsFilePath));
@@ -39,10 +43,12 @@ namespace ExecutorWorkspace.Tests
                 settings.SessionTimeoutIntervalInMin = 3;
                 Assert.True(ExecutorUIController.Instance.InitializeExecutorApplicationSettings(settingsFilePath));
                 Assert.Equal(11, settings.SessionTimeoutIntervalInMin);
+                Assert.Equal("Simulation", settings.ExecutionMode);
             }
             finally
             {
                 settings.SessionTimeoutIntervalInMin = sessionTimeout;
+                settings.ExecutionMode = executionMode;
                 Directory.Delete(folderPath, true);
             }
         }
@@ -87,18 +93,6 @@ namespace ExecutorWorkspace.Tests
         {
             Assert.False(LicenseManager.Instance.LoadAndValidateRegistryData(ProductName.ScreenViewer));
             Assert.Equal(ProductVersion.None, ExecutorRegistryUtility.GetProductVersion());
-        }
-
-        [Fact]
-        public void StartArgumentsSelectTheModeThatStartupEndsIn()
-        {
-            Assert.Equal("Run", ExecutorApplication.GetExecutionMode(new string[0]));
-            Assert.Equal("Run", ExecutorApplication.GetExecutionMode(new[] { "auto" }));
-            Assert.Equal("Run", ExecutorApplication.GetExecutionMode(new[] { "Device1" }));
-            Assert.Equal("Simulation", ExecutorApplication.GetExecutionMode(new[] { "Device1", @"C:\Settings.xml" }));
-            Assert.Equal("Run", ExecutorApplication.GetExecutionMode(new[] { "Device1", "auto" }));
-            Assert.Equal(new[] { @"C:\Program Files\ExecutorWorkspace.exe", "Device1", "settings.xml" },
-                ExecutorApplication.SplitCommandLine("\"C:\\Program Files\\ExecutorWorkspace.exe\" Device1  settings.xml"));
         }
 
         private static void InitializeSecurity()

@@ -37,6 +37,10 @@ namespace EVRELIO.EXECUTOR.Subsystem.BusinessFramework
             get { return _Instance; }
         }
 
+        /// <summary>
+        /// Set by the start from its arguments; a settings file neither holds nor changes it.
+        /// </summary>
+        [XmlIgnore]
         public string ExecutionMode { get { return _ExecutionMode; } set { SetField(ref _ExecutionMode, value); } }
         public string CurrentCulture { get { return _CurrentCulture; } set { SetField(ref _CurrentCulture, value); } }
         public int SessionTimeoutIntervalInMin { get { return _SessionTimeoutIntervalInMin; } set { SetField(ref _SessionTimeoutIntervalInMin, value); } }

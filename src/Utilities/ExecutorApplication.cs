@@ -62,7 +62,7 @@ namespace EVRELIO.EXECUTOR.Utilities
         /// arguments without "auto" start the primary terminal in Simulation; every other start
         /// passes the login and runs in Run.
         /// </summary>
-        public static string GetExecutionMode(string[] args)
+        private static string GetExecutionMode(string[] args)
         {
             return args.Length == 2 && !args.Contains("auto") ? "Simulation" : "Run";
         }
@@ -70,7 +70,7 @@ namespace EVRELIO.EXECUTOR.Utilities
         /// <summary>
         /// Splits a command line into its arguments: blanks separate them, double quotes group.
         /// </summary>
-        public static string[] SplitCommandLine(string commandLine)
+        private static string[] SplitCommandLine(string commandLine)
         {
             return System.Text.RegularExpressions.Regex.Matches(commandLine ?? string.Empty, "\"([^\"]*)\"|(\\S+)")
                 .Cast<System.Text.RegularExpressions.Match>()

@@ -9,6 +9,10 @@ namespace EVRELIO.EXECUTOR.Utilities
     /// </summary>
     public class WindowInactivityHelper
     {
+        /// <summary>
+        /// The longest HideWinTime in whole minutes: the timer holds at most int.MaxValue milliseconds.
+        /// </summary>
+        public const int MAX_HIDE_WIN_TIME_IN_MIN = int.MaxValue / 60000;
         private readonly Timer _Timer = new Timer { AutoReset = false };
 
         public WindowInactivityHelper()
