@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EVRELIO.EXECUTOR.Subsystem.BusinessFramework;
-using EVRELIO.EXECUTOR.Subsystem.BusinessFramework.Managers;
 using EVRELIO.EXECUTOR.Utilities;
 using EVRELIO.SNET.Localization;
 using Xunit;
@@ -45,32 +44,6 @@ namespace ExecutorWorkspace.Tests
 
             Assert.True(helper.IsTimerStarted);
             helper.StopInactivityTimer();
-        }
-
-        [Fact]
-        public void SavedStartUpProjectIsReadBack()
-        {
-            ProjectManager.Instance.SaveAutoStartProjectId("301");
-            Assert.Equal("301", ProjectManager.Instance.GetSavedAutoStartProjectId());
-
-            ProjectManager.Instance.SaveAutoStartProjectId(null);
-            Assert.Null(ProjectManager.Instance.GetSavedAutoStartProjectId());
-        }
-
-        [Fact]
-        public void RegistrationKeysDifferByAliasAndHideAliasAndId()
-        {
-            string first = LicenceKeyManager.Instance.EncryptRegistrationKeyData(
-                new RegistrationKeyMetadata { ProjectAliasName = "PlantNorth", ProjectUniqueId = "00155D012345" });
-            string second = LicenceKeyManager.Instance.EncryptRegistrationKeyData(
-                new RegistrationKeyMetadata { ProjectAliasName = "PlantSouth", ProjectUniqueId = "00155D012345" });
-
-            Assert.NotEqual(first, second);
-            foreach (string key in new[] { first, second })
-            {
-                Assert.DoesNotContain("Plant", key);
-                Assert.DoesNotContain("00155D012345", key);
-            }
         }
     }
 }

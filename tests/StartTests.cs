@@ -5,6 +5,7 @@ using EVRELIO.EXECUTOR.Subsystem.BusinessFramework.Managers;
 using EVRELIO.EXECUTOR.Utilities;
 using EVRELIO.SNET.Common;
 using EVRELIO.SNET.Framework.PL.Controller;
+using IASS.EMDP.Cryptography;
 using Xunit;
 
 namespace ExecutorWorkspace.Tests
@@ -54,12 +55,21 @@ namespace ExecutorWorkspace.Tests
         }
 
         [Fact]
-        public void ProjectUniqueIdDecryptsToWhatWasEncrypted()
+        public void GeneratedKeyHoldsTheAliasAndTheDeviceUniqueId()
         {
-            string encrypted = LicenceKeyManager.Instance.EncrypyProjectUniqueId("0A1B2C3D4E5F");
+            // The start stores the device's id encrypted; the Generate Key window decrypts it into the key.
+            string storedUniqueId = LicenceKeyManager.Instance.EncrypyProjectUniqueId("00155D012345");
+            var registrationKeyMetadata = new RegistrationKeyMetadata
+            {
+                ProjectAliasName = "PlantNorth",
+                ProjectUniqueId = LicenceKeyManager.Instance.DecryptProjectUniqueId(storedUniqueId)
+            };
 
-            Assert.NotEqual("0A1B2C3D4E5F", encrypted);
-            Assert.Equal("0A1B2C3D4E5F", LicenceKeyManager.Instance.DecryptProjectUniqueId(encrypted));
+            string key = LicenceKeyManager.Instance.EncryptRegistrationKeyData(registrationKeyMetadata);
+
+            Assert.DoesNotContain("00155D012345", storedUniqueId);
+            Assert.DoesNotContain("PlantNorth", key);
+            Assert.Equal("PlantNorth|00155D012345", CryptographyHelper.Decrypt(key, "ExecutorWorkspace", "RegistrationKey", "ProjectUniqueId"));
         }
 
         [Fact]

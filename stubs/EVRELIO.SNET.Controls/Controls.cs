@@ -20,7 +20,7 @@ namespace EVRELIO.SNET.Controls
     /// <summary>Shows and closes the small "Please wait..." window.</summary>
     public class SNETBusyMessageProcessor
     {
-        private Window window;
+        private Window _Window;
 
         private SNETBusyMessageProcessor()
         {
@@ -32,7 +32,7 @@ namespace EVRELIO.SNET.Controls
         /// <summary>Shows the busy window (non-modal, centered) and renders it; does nothing while it is shown.</summary>
         public void ShowWindow(bool isTopmost)
         {
-            if (window != null)
+            if (_Window != null)
             {
                 return;
             }
@@ -56,13 +56,13 @@ namespace EVRELIO.SNET.Controls
             };
             busyWindow.Closed += (sender, e) =>
             {
-                if (ReferenceEquals(window, busyWindow))
+                if (ReferenceEquals(_Window, busyWindow))
                 {
-                    window = null;
+                    _Window = null;
                 }
             };
 
-            window = busyWindow;
+            _Window = busyWindow;
             busyWindow.Show();
             busyWindow.Dispatcher.Invoke(() => { }, DispatcherPriority.Render);
         }
@@ -70,13 +70,13 @@ namespace EVRELIO.SNET.Controls
         /// <summary>Closes the busy window if it is shown.</summary>
         public void CloseWindow()
         {
-            Window shown = window;
+            Window shown = _Window;
             if (shown == null)
             {
                 return;
             }
 
-            window = null;
+            _Window = null;
             shown.Close();
         }
     }

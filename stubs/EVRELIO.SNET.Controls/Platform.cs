@@ -11,29 +11,29 @@ namespace EVRELIO.SNET.Platform.WPF
     /// <summary>An <see cref="ITimer"/> on the current thread's dispatcher.</summary>
     public class WPFTimer : ITimer
     {
-        private readonly DispatcherTimer timer = new DispatcherTimer();
+        private readonly DispatcherTimer _Timer = new DispatcherTimer();
 
         public WPFTimer()
         {
-            timer.Tick += (sender, e) => Tick?.Invoke(this, e);
+            _Timer.Tick += (sender, e) => Tick?.Invoke(this, e);
         }
 
         public event EventHandler Tick;
 
         public TimeSpan Interval
         {
-            get { return timer.Interval; }
-            set { timer.Interval = value; }
+            get { return _Timer.Interval; }
+            set { _Timer.Interval = value; }
         }
 
         public void Start()
         {
-            timer.Start();
+            _Timer.Start();
         }
 
         public void Stop()
         {
-            timer.Stop();
+            _Timer.Stop();
         }
     }
 }

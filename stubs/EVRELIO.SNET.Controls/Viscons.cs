@@ -33,12 +33,12 @@ namespace EVRELIO.SNETFACE.PLVisualIcons.VisconSNETFaceBase
     /// <summary>The base of the running screen elements.</summary>
     public abstract class VisconControlIfFaceBase : ContentControl, IRunViscon, IViscon
     {
-        private readonly long screenId;
+        private readonly long _ScreenId;
 
         protected VisconControlIfFaceBase(VisconParameter parameter, long screenId)
         {
             Parameter = parameter ?? throw new ArgumentNullException(nameof(parameter));
-            this.screenId = screenId;
+            _ScreenId = screenId;
         }
 
         /// <summary>The element's stored parameters.</summary>
@@ -47,7 +47,7 @@ namespace EVRELIO.SNETFACE.PLVisualIcons.VisconSNETFaceBase
         /// <summary>Returns the id of the screen the element belongs to.</summary>
         public long GetScreenID()
         {
-            return screenId;
+            return _ScreenId;
         }
 
         /// <summary>Sets Canvas.Left/Top, Width and Height from the parameters.</summary>
@@ -91,34 +91,34 @@ namespace EVRELIO.SNETFACE.PLVisualIcons.VisconSNETFaceBase
     /// <summary>A screen element showing a text.</summary>
     public class TextViscon : VisconControlIfFaceBase
     {
-        private readonly TextBlock textBlock = new TextBlock();
+        private readonly TextBlock _TextBlock = new TextBlock();
 
         public TextViscon(VisconParameter parameter, long screenId)
             : base(parameter, screenId)
         {
-            Content = textBlock;
+            Content = _TextBlock;
         }
 
         /// <summary>Sets position and size, and shows the parameter's text.</summary>
         public override void SetDeserializedParameterToRunViscon()
         {
             base.SetDeserializedParameterToRunViscon();
-            textBlock.Text = Parameter.Text;
+            _TextBlock.Text = Parameter.Text;
         }
     }
 
     /// <summary>A screen element holding a canvas with child elements.</summary>
     public class ContainerViscon : VisconControlIfFaceBase, IContainerViscon
     {
-        private readonly IfFaceWPFCanvas canvas = new IfFaceWPFCanvas();
-        private readonly List<IRunViscon> children;
+        private readonly IfFaceWPFCanvas _Canvas = new IfFaceWPFCanvas();
+        private readonly List<IRunViscon> _Children;
 
         /// <summary>Creates the container and its child elements (which the caller adds to the canvas).</summary>
         public ContainerViscon(VisconParameter parameter, long screenId)
             : base(parameter, screenId)
         {
-            Content = new Border { BorderBrush = Brushes.Gray, BorderThickness = new Thickness(1), Child = canvas };
-            children = (parameter.Children ?? new List<VisconParameter>())
+            Content = new Border { BorderBrush = Brushes.Gray, BorderThickness = new Thickness(1), Child = _Canvas };
+            _Children = (parameter.Children ?? new List<VisconParameter>())
                 .Where(child => child != null)
                 .Select(child => (IRunViscon)Create(child, screenId))
                 .ToList();
@@ -127,13 +127,13 @@ namespace EVRELIO.SNETFACE.PLVisualIcons.VisconSNETFaceBase
         /// <summary>Returns the child elements.</summary>
         public override IEnumerable<IRunViscon> GetContentViscons()
         {
-            return children.AsReadOnly();
+            return _Children.AsReadOnly();
         }
 
         /// <summary>Returns the canvas the children go on.</summary>
         public object GetChildIfFaceCanvas()
         {
-            return canvas;
+            return _Canvas;
         }
     }
 }

@@ -166,8 +166,8 @@ namespace EVRELIO.SNET.Framework.PL.Controller.Managers.Application
         /// <summary>Logs the user off after a period without activity.</summary>
         public static class AutoLogOffHelper
         {
-            private static readonly object Sync = new object();
-            private static Timer timer;
+            private static readonly object _Sync = new object();
+            private static Timer _Timer;
 
             /// <summary>Raised (on the timer thread) when the log-off time elapsed without a reset.</summary>
             public static event Action AutoLogOffEvent;
@@ -181,7 +181,7 @@ namespace EVRELIO.SNET.Framework.PL.Controller.Managers.Application
             /// <summary>Starts the countdown of <see cref="LogOffTime"/>; a zero or negative time does not start.</summary>
             public static void StartInactivityTimer()
             {
-                lock (Sync)
+                lock (_Sync)
                 {
                     Restart();
                 }
@@ -190,7 +190,7 @@ namespace EVRELIO.SNET.Framework.PL.Controller.Managers.Application
             /// <summary>Restarts the countdown from <see cref="LogOffTime"/> if it runs.</summary>
             public static void ResetInactivityTimer()
             {
-                lock (Sync)
+                lock (_Sync)
                 {
                     if (IsTimerStarted)
                     {
@@ -202,7 +202,7 @@ namespace EVRELIO.SNET.Framework.PL.Controller.Managers.Application
             /// <summary>Stops the countdown.</summary>
             public static void StopInactivityTimer()
             {
-                lock (Sync)
+                lock (_Sync)
                 {
                     DropTimer();
                     IsTimerStarted = false;
@@ -222,26 +222,26 @@ namespace EVRELIO.SNET.Framework.PL.Controller.Managers.Application
 
                 var newTimer = new Timer(Math.Min(time.TotalMilliseconds, int.MaxValue)) { AutoReset = false };
                 newTimer.Elapsed += (sender, e) => OnElapsed(newTimer);
-                timer = newTimer;
+                _Timer = newTimer;
                 IsTimerStarted = true;
                 newTimer.Start();
             }
 
             private static void DropTimer()
             {
-                if (timer != null)
+                if (_Timer != null)
                 {
-                    timer.Stop();
-                    timer.Dispose();
-                    timer = null;
+                    _Timer.Stop();
+                    _Timer.Dispose();
+                    _Timer = null;
                 }
             }
 
             private static void OnElapsed(Timer elapsed)
             {
-                lock (Sync)
+                lock (_Sync)
                 {
-                    if (!ReferenceEquals(elapsed, timer))
+                    if (!ReferenceEquals(elapsed, _Timer))
                     {
                         return;
                     }

@@ -9,25 +9,25 @@ namespace EVRELIO.SNET.Localization
     /// <summary>Holds the user-interface strings of the current language.</summary>
     public static class LocalizationManager
     {
-        private static readonly object Sync = new object();
-        private static string resourceFile;
-        private static Dictionary<string, string> table = new Dictionary<string, string>();
+        private static readonly object _Sync = new object();
+        private static string _ResourceFile;
+        private static Dictionary<string, string> _Table = new Dictionary<string, string>();
 
         /// <summary>The strings file; setting it loads the file (a missing file gives an empty table).</summary>
         public static string ResourceFile
         {
             get
             {
-                return resourceFile;
+                return _ResourceFile;
             }
 
             set
             {
                 Dictionary<string, string> loaded = KeyValueFile.Read(value);
-                lock (Sync)
+                lock (_Sync)
                 {
-                    resourceFile = value;
-                    table = loaded;
+                    _ResourceFile = value;
+                    _Table = loaded;
                 }
             }
         }
@@ -40,10 +40,10 @@ namespace EVRELIO.SNET.Localization
                 return null;
             }
 
-            lock (Sync)
+            lock (_Sync)
             {
                 string text;
-                return table.TryGetValue(key, out text) ? text : key;
+                return _Table.TryGetValue(key, out text) ? text : key;
             }
         }
     }

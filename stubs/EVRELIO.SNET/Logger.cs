@@ -11,21 +11,9 @@ namespace EVRELIO.SNET.Logger
     /// <summary>Appends diagnostic lines to the executor's log file.</summary>
     public static class DiagnosticLogger
     {
-        private static readonly object Sync = new object();
-        private static readonly Encoding Utf8NoBom = new UTF8Encoding(false);
-        private static string logFilePath;
-
-        /// <summary>The log file, or null before <see cref="LoadExecutorConfiguration"/> was called.</summary>
-        public static string LogFilePath
-        {
-            get
-            {
-                lock (Sync)
-                {
-                    return logFilePath;
-                }
-            }
-        }
+        private static readonly object _Sync = new object();
+        private static readonly Encoding _Utf8NoBom = new UTF8Encoding(false);
+        private static string _LogFilePath;
 
         /// <summary>
         /// Sets the log folder (created if missing); the file is Executor.log there, unless the config file
@@ -43,9 +31,9 @@ namespace EVRELIO.SNET.Logger
                 fileName = configured.Trim();
             }
 
-            lock (Sync)
+            lock (_Sync)
             {
-                logFilePath = Path.Combine(folder, fileName);
+                _LogFilePath = Path.Combine(folder, fileName);
             }
         }
 
@@ -84,14 +72,14 @@ namespace EVRELIO.SNET.Logger
         {
             try
             {
-                lock (Sync)
+                lock (_Sync)
                 {
-                    if (logFilePath == null)
+                    if (_LogFilePath == null)
                     {
                         return;
                     }
 
-                    File.AppendAllText(logFilePath, FormatLine(level, source, message, stackTrace) + Environment.NewLine, Utf8NoBom);
+                    File.AppendAllText(_LogFilePath, FormatLine(level, source, message, stackTrace) + Environment.NewLine, _Utf8NoBom);
                 }
             }
             catch (Exception)

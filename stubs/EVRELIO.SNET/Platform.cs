@@ -18,7 +18,7 @@ namespace EVRELIO.SNET.Platform.Common.Entities
     /// <summary>Holds the logger the platform code writes to.</summary>
     public class PlatformDiagnosticLogger
     {
-        private IDiagnosticLogger logger = new TraceDiagnosticLogger();
+        private IDiagnosticLogger _Logger = new TraceDiagnosticLogger();
 
         private PlatformDiagnosticLogger()
         {
@@ -32,12 +32,12 @@ namespace EVRELIO.SNET.Platform.Common.Entities
         {
             get
             {
-                return logger;
+                return _Logger;
             }
 
             set
             {
-                logger = value ?? new TraceDiagnosticLogger();
+                _Logger = value ?? new TraceDiagnosticLogger();
             }
         }
 
