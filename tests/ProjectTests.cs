@@ -58,9 +58,9 @@ namespace ExecutorWorkspace.Tests
             int port = GetFreePort();
             try
             {
-                // The service's layout: ProjectInfo.json beside Compiled Screens; project 8 is not compiled.
+                // The service's layout: ProjectInfo.json beside Compiled Screens, and for 7 kept inside as copied; 8 is not compiled.
                 ExecutorTestFixture.WriteCompiledProject(Path.Combine(serviceFolderPath, "A"), 7, "Mixer");
-                File.Move(Path.Combine(serviceFolderPath, "A", "Compiled Screens", "ProjectInfo.json"), Path.Combine(serviceFolderPath, "A", "ProjectInfo.json"));
+                File.Copy(Path.Combine(serviceFolderPath, "A", "Compiled Screens", "ProjectInfo.json"), Path.Combine(serviceFolderPath, "A", "ProjectInfo.json"));
                 Directory.CreateDirectory(Path.Combine(serviceFolderPath, "C"));
                 File.WriteAllText(Path.Combine(serviceFolderPath, "C", "ProjectInfo.json"), "{\"ProjectId\": 8, \"ProjectName\": \"Draft\"}");
 

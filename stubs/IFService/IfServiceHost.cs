@@ -157,7 +157,10 @@ namespace EVRELIO.SNET.EXECUTOR.IFService
                         {
                             string prefix = CompiledScreensFolder + "_" + id + "/";
                             AddFolder(zip, Path.Combine(projectFolder, CompiledScreensFolder), prefix);
-                            zip.CreateEntryFromFile(Path.Combine(projectFolder, ProjectInfoFile), prefix + ProjectInfoFile);
+                            if (!File.Exists(Path.Combine(projectFolder, CompiledScreensFolder, ProjectInfoFile)))
+                            {
+                                zip.CreateEntryFromFile(Path.Combine(projectFolder, ProjectInfoFile), prefix + ProjectInfoFile);
+                            }
                         }
                     }
                 }
