@@ -291,6 +291,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             }
             catch (System.Exception ex)
             {
+                SNET.Controls.SNETBusyMessageProcessor.Instance.CloseWindow();
                 PlatformDiagnosticLogger.Instance.Logger.Error("ExecutorWorkspace", ex.Message, ex.StackTrace);
                 System.Windows.MessageBox.Show(ex.Message);
             }
@@ -397,7 +398,6 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                 loginThroughKeySwitch = false;
                 ExecutorUIController.Instance.CloseExecutor();
                 Application.Current.Shutdown();
-                loginThroughKeySwitch = true;
                 CannotCloseExecutorMessages();
             }
 
@@ -540,7 +540,15 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                 // from the constructor would touch container controls before the window is shown.
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, (System.Action)(() =>
                 {
-                    ShowProjectUI(projectId, projectName);
+                    // A failed open closes the busy window; the application's handler shows the error.
+                    try
+                    {
+                        ShowProjectUI(projectId, projectName);
+                    }
+                    finally
+                    {
+                        SNET.Controls.SNETBusyMessageProcessor.Instance.CloseWindow();
+                    }
                 }));
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Configuration;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -116,11 +117,6 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         {
             try
             {
-                if (string.Equals("RunAutoStart", ExecutorApplicationSettings.Instance.ExecutionMode))
-                {
-                    ExecutorUIController.Instance.LogoutPrimaryTerminalUser();
-                    PlatformDiagnosticLogger.Instance.Logger.Info("EVRELIO.EXECUTOR.Subsystem.Workspace.PL", "Auto Start User Logged Out");
-                }
                 String userName = txtUserName.Text.Trim();
                 String password = pbPassword.Password;
 
@@ -131,6 +127,11 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
 
                     if (ValidateUserAndPassword(userName, password, out comment))
                     {
+                        if (string.Equals("RunAutoStart", ExecutorApplicationSettings.Instance.ExecutionMode))
+                        {
+                            ExecutorUIController.Instance.LogoutPrimaryTerminalUser();
+                            PlatformDiagnosticLogger.Instance.Logger.Info("EVRELIO.EXECUTOR.Subsystem.Workspace.PL", "Auto Start User Logged Out");
+                        }
                         if (!ExecutorApplicationSettings.Instance.SwitchToRunModePrivilege)
                         {
                             ExecutorMessageBox.ShowMessage(LocalizationManager.GetString("Can_Not_Login_User"), LocalizationManager.GetString("No_Run_Mode_Privilege_For_User"),
@@ -186,11 +187,11 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             comment = null;
             bool isValidUserName = false;
             bool isValidPassword = false;
-            if (username == "Administrator")
+            if (username == ConfigurationManager.AppSettings["AdministratorUsername"])
             {
                 isValidUserName = true;
             }
-            if (password == "p@ssw0rd")
+            if (password == ConfigurationManager.AppSettings["AdministratorPassword"])
             {
                 isValidPassword = true;
             }
@@ -328,7 +329,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                             if (ipv6_ip_valid_flag)
                             {
                                 //To Get All NIC info
-                                networkInterfaceInfo.networkInfo.Add(NIC.GetPhysicalAddress().ToString(), networkInfoDetails);
+                                networkInterfaceInfo.networkInfo[NIC.GetPhysicalAddress().ToString()] = networkInfoDetails;
                             }
                             else
                             {
@@ -343,7 +344,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                                         if (Regex.IsMatch(ipAddrString, IPV4_IP_ADDERSS_PATTERN))
                                         {
                                             //To Get All NIC info
-                                        networkInterfaceInfo.networkInfo.Add(NIC.GetPhysicalAddress().ToString(), networkInfoDetails);
+                                        networkInterfaceInfo.networkInfo[NIC.GetPhysicalAddress().ToString()] = networkInfoDetails;
                                     }
 
                                     }
@@ -422,6 +423,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             if (!AutoHideLoginWinHelper.IsTimerStarted)
             {
                 HwndSource source = HwndSource.FromHwnd(windowsHandle);
+                source.RemoveHook(CallBackMethod);
                 source.AddHook(CallBackMethod);
                 int timeoutInSeconds = ExecutorApplicationSettings.Instance.LoginWindowTimeoutIntervalInMin;
                 timeoutInSeconds = timeoutInSeconds * 60;

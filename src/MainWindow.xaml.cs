@@ -202,8 +202,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
 
                         ApplicationInactivity.AutoLogOffHelper.AutoLogOffEvent -= Application_Inactive;
 
-                        // Username is null in this branch, so PreviousLoggedInUser is set to null.
-                        ExecutorApplicationSettings.Instance.PreviousLoggedInUser = ExecutorApplicationSettings.Instance.Username;
+                        // PreviousLoggedInUser was stored by the logout that cleared Username.
                         LoginWindow.Instance.ShowInTaskbar = false;
                         LoginWindow.Instance.Hide();
                         LoginWindow.Instance.ShowLoginWindow(false, LoginWindowSource.AfterLogout);
@@ -309,14 +308,15 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
 
       #region Auto Logoff
       /// <summary>
-      /// Does nothing while the timer is running. Each call that passes the guard adds a new
-      /// message hook, and earlier hooks are never removed.
+      /// Does nothing while the timer is running. Each call that passes the guard replaces the
+      /// message hook, so the window has one.
       /// </summary>
       private void RegisterApplicationInactivity()
       {
          var winHandle = new WindowInteropHelper(mainWindow).EnsureHandle();
          if (!ApplicationInactivity.AutoLogOffHelper.IsTimerStarted)
          {
+            System.Windows.Interop.HwndSource.FromHwnd(winHandle).RemoveHook(new System.Windows.Interop.HwndSourceHook(CallBackMethod));
             System.Windows.Interop.HwndSource.FromHwnd(winHandle).AddHook(new System.Windows.Interop.HwndSourceHook(CallBackMethod));
             int temp = ExecutorApplicationSettings.Instance.SessionTimeoutIntervalInMin;
             // Converts minutes to seconds: 15 minutes gives 900 seconds. The seconds are passed to

@@ -196,7 +196,9 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         {
             try
             {
-                if (e.EditingElement is TextBox editingTextBox && IsProjectAlreadyPresent(editingTextBox.Text))
+                // The row still holds its old name here, so an unchanged name only matches itself.
+                if (e.EditingElement is TextBox editingTextBox && IsProjectAlreadyPresent(editingTextBox.Text)
+                    && !editingTextBox.Text.Equals((e.Row.Item as ProjectIDNameInfo).ProjectName, StringComparison.InvariantCultureIgnoreCase))
                 {
                     ExecutorMessageBox.ShowMessage(LocalizationManager.GetString("Msg_Project_With_Same_Name_Already_Exist"), LocalizationManager.GetString("Msg_Invalid_Project_Name"), MessageBoxButtons.OK,
                                                   EVRELIO.EXECUTOR.PL.Controls.MessageBoxImage.Error, Application.Current.MainWindow, DefaultMessageBoxButton.Second);
@@ -422,7 +424,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                         network.NetworkDescription = currentInterface.Description;
                         if (ipv6_ip_valid_flag)
                         {
-                            ni.networkInfo.Add(currentInterface.GetPhysicalAddress().ToString(), network);
+                            ni.networkInfo[currentInterface.GetPhysicalAddress().ToString()] = network;
                         }
                         else
                         {
@@ -434,7 +436,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                             }
                             if (!string.IsNullOrEmpty(iP) && Regex.IsMatch(iP, IPV4_IP_ADDERSS_PATTERN))
                             {
-                                ni.networkInfo.Add(currentInterface.GetPhysicalAddress().ToString(), network);
+                                ni.networkInfo[currentInterface.GetPhysicalAddress().ToString()] = network;
                             }
 
                         }
@@ -571,6 +573,8 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         private void networkChoice_Checked(object sender, RoutedEventArgs e)
         {
             cbNetworkDescription.SelectedItem = null;
+            _SelectedProjectDetails.Clear();
+            btnOK.IsEnabled = false;
             txtIPAdrees.Text = string.Empty;
             txtPortNumber.Text = string.Empty;
             if (dgImportProject.ItemsSource != null)
@@ -582,6 +586,8 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         private void fileSystemChoice_Checked(object sender, RoutedEventArgs e)
         {
             txtLocation.Text = string.Empty;
+            _SelectedProjectDetails.Clear();
+            btnOK.IsEnabled = false;
             if (dgImportProject.ItemsSource != null)
             {
                 dgImportProject.ItemsSource = null;

@@ -131,6 +131,9 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                 }
                 var screenShotImage = new BitmapImage();
                 screenShotImage.BeginInit();
+                // Read now and not from WPF's image cache, so the file is free for the next snapshot.
+                screenShotImage.CacheOption = BitmapCacheOption.OnLoad;
+                screenShotImage.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
                 // The preview is reloaded from the file just written rather than from the
                 // in-memory bitmap.
                 screenShotImage.UriSource = new Uri(Path.Combine(ExecutorUIController.Instance.ScreenshotPath[screen.ScreenId], screen.ScreenId + ".png"));

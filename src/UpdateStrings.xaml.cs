@@ -24,6 +24,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
 
             // Keeps the labels in step with the active language while the dialog is open.
             ExecutorUIController.Instance.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(ExecutorUIController_PropertyChnaged);
+            Closed += (sender, e) => ExecutorUIController.Instance.PropertyChanged -= ExecutorUIController_PropertyChnaged;
         }
 
         public int StartIndex { get; set; }
@@ -112,7 +113,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                 bool ret = true;
 
                 // Keyboard mode takes the trimmed text as typed. Otherwise the text is read as
-                // comma-separated character codes and decoded from bytes.
+                // comma-separated character codes, each the character with that number (Latin-1).
                 if (rbKeyboardInput.IsChecked == true)
                 {
                     ret = ValidateInput(txtStringInput.Text.Trim());
@@ -121,7 +122,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                 else
                 {
                     ret = ValidateAndFillASCIIInput(txtStringInput.Text.Trim());
-                    StringInput = Encoding.UTF8.GetString(AsciiInputArray);
+                    StringInput = Encoding.GetEncoding("iso-8859-1").GetString(AsciiInputArray);
                 }
 
                 // The dialog closes with a true result only when validation passed.

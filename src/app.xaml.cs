@@ -204,6 +204,8 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             catch (Exception ex)
             {
                 PlatformDiagnosticLogger.Instance.Logger.Error(AssemblyName, ex.Message, ex.StackTrace);
+                MessageBox.Show(ex.Message);
+                Shutdown();
             }
         }
 
@@ -219,6 +221,8 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             catch (Exception ex)
             {
                 PlatformDiagnosticLogger.Instance.Logger.Error(AssemblyName, ex.Message, ex.StackTrace);
+                MessageBox.Show(ex.Message);
+                Shutdown();
             }
         }
 
