@@ -238,11 +238,11 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                     // The list box shows names only, so the id is found by scanning ProjectList
                     // for the selected name. If two projects share a name, the first match in
                     // enumeration order is opened.
-                    foreach (KeyValuePair<string, string> var in ExecutorUIController.Instance.ProjectList)
+                    foreach (KeyValuePair<string, string> project in ExecutorUIController.Instance.ProjectList)
                     {
-                        if (var.Value == projectName)
+                        if (project.Value == projectName)
                         {
-                            projectId = var.Key;
+                            projectId = project.Key;
                             break;
                         }
                     }
@@ -379,12 +379,12 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         /// </summary>
         public static bool CloseExecutorApplication()
         {
-            bool loginThroughKeySwitch = true;
+            bool isExecutorStillRunning = true;
             // Simulation mode closes at once without asking. Any other mode needs a Yes in the
             // confirmation box.
             if (string.Equals(ExecutorApplicationSettings.Instance.ExecutionMode, "Simulation"))
             {
-                loginThroughKeySwitch = false;
+                isExecutorStillRunning = false;
                 Application.Current.Shutdown();
             }
             else if (ExecutorMessageBox.ShowMessage(LocalizationManager.GetString("Executor_Close_Message"),
@@ -395,13 +395,13 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                                             DefaultMessageBoxButton.Button2)
                                             == ExecutorMessageBoxResult.Yes)
             {
-                loginThroughKeySwitch = false;
+                isExecutorStillRunning = false;
                 ExecutorUIController.Instance.CloseExecutor();
                 Application.Current.Shutdown();
                 CannotCloseExecutorMessages();
             }
 
-            return loginThroughKeySwitch;
+            return isExecutorStillRunning;
         }
 
         private static void CannotCloseExecutorMessages()

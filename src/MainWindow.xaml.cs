@@ -291,11 +291,11 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
          {
             DiagnosticLogger.Info("MainWindow", "LoadMainScreen");
             // Container Loaded
-            SNETFaceExecutorContainer _MyDesignerContainer_loaded = GetMainGridContent() as SNETFaceExecutorContainer;
-            if (_MyDesignerContainer_loaded == null)
+            SNETFaceExecutorContainer executorContainer = GetMainGridContent() as SNETFaceExecutorContainer;
+            if (executorContainer == null)
             {
-               _MyDesignerContainer_loaded = SNETFaceExecutorContainer.Instance;
-               LoadMainGridContent(_MyDesignerContainer_loaded);
+               executorContainer = SNETFaceExecutorContainer.Instance;
+               LoadMainGridContent(executorContainer);
                DiagnosticLogger.Info("MainWindow", " after LoadMainGridContent");
             }
          }
@@ -318,11 +318,11 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
          {
             System.Windows.Interop.HwndSource.FromHwnd(winHandle).RemoveHook(new System.Windows.Interop.HwndSourceHook(CallBackMethod));
             System.Windows.Interop.HwndSource.FromHwnd(winHandle).AddHook(new System.Windows.Interop.HwndSourceHook(CallBackMethod));
-            int temp = ExecutorApplicationSettings.Instance.SessionTimeoutIntervalInMin;
+            int timeoutInSeconds = ExecutorApplicationSettings.Instance.SessionTimeoutIntervalInMin;
             // Converts minutes to seconds: 15 minutes gives 900 seconds. The seconds are passed to
             // TimeSpan as an int, so very large minute values overflow.
-            temp *= 60;//to convert it to seconds
-            ApplicationInactivity.AutoLogOffHelper.LogOffTime = new TimeSpan(0, 0, temp);
+            timeoutInSeconds *= 60;//to convert it to seconds
+            ApplicationInactivity.AutoLogOffHelper.LogOffTime = new TimeSpan(0, 0, timeoutInSeconds);
             ApplicationInactivity.AutoLogOffHelper.AutoLogOffEvent += Application_Inactive;
             ApplicationInactivity.AutoLogOffHelper.StartInactivityTimer();
          }

@@ -114,19 +114,19 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         {
             try
             {
-                bool flag = false;
+                bool isImported = false;
 
                 List<ProjectIDNameInfo> listOfImportedProjects = new List<ProjectIDNameInfo>();
                 ObservableCollection<ImportExportProjectStatus> projectStatus = new ObservableCollection<ImportExportProjectStatus>();
                 ProjectManager.Instance.GetAvailableProjectsInfo();
                 foreach (ProjectIDNameInfo item in _SelectedProjectDetails)
                 {
-                    flag = false;
+                    isImported = false;
 
                     ImportExportProjectStatus importExportProject = new ImportExportProjectStatus
                     {
                         Entity = item.ProjectName,
-                        Status = (flag == false) ? ImportExport.Importing : ImportExport.Imported
+                        Status = (isImported == false) ? ImportExport.Importing : ImportExport.Imported
                     };
 
                     projectStatus.Add(importExportProject);
@@ -509,9 +509,8 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                     {
                         string[] nameParts = SplitDirectoryName(projectDirectoryPath);
                         Directory.CreateDirectory(extractFolderPath + nameParts[1]);
-                        string sourceDirName = projectDirectoryPath;
                         string destDirName = Path.Combine(extractFolderPath, nameParts[1], nameParts[0]);
-                        Directory.Move(sourceDirName, destDirName);
+                        Directory.Move(projectDirectoryPath, destDirName);
                     }
                     path = extractFolderPath;
                 }

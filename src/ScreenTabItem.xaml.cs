@@ -60,8 +60,8 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                 {
                     // Each top-level element is configured together with its whole child subtree
                     // before it is placed on the canvas.
-                    VisconControlIfFaceBase visconCntrl = SetParametersToVisonSubtree(viscon);
-                    screenCanvas.Children.Add(visconCntrl as UIElement);
+                    VisconControlIfFaceBase visconCntrl = SetParametersToVisconSubtree(viscon);
+                    screenCanvas.Children.Add(visconCntrl);
                 }
             }
             // Only a read-only terminal in "Run" mode gets the cover; the mode comparison is exact
@@ -78,7 +78,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                 canvas.Background = Brushes.AntiqueWhite;
                 canvas.Height = ScreenManager.SCREEN_HEIGHT;
                 canvas.Width = ScreenManager.SCREEN_WIDTH;
-                screenCanvas.Children.Add(canvas as UIElement);
+                screenCanvas.Children.Add(canvas);
             }
           
         }
@@ -164,7 +164,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         /// Set deserialized parameters to the viscon and its child viscons recursively
         /// </summary>
         /// <param name="viscon"></param>                
-        private VisconControlIfFaceBase SetParametersToVisonSubtree(IRunViscon viscon)
+        private VisconControlIfFaceBase SetParametersToVisconSubtree(IRunViscon viscon)
         {
             VisconControlIfFaceBase visConCntrl = viscon as VisconControlIfFaceBase;
             viscon.SetDeserializedParameterToRunViscon();
@@ -178,8 +178,8 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
 
                 foreach (IRunViscon childViscon in (viscon as IViscon).GetContentViscons())
                 {
-                    VisconControlIfFaceBase childVisCntrl = SetParametersToVisonSubtree(childViscon);
-                    IfFaceCanvas.Children.Add(childVisCntrl as UIElement);
+                    VisconControlIfFaceBase childVisCntrl = SetParametersToVisconSubtree(childViscon);
+                    IfFaceCanvas.Children.Add(childVisCntrl);
                 }
             }
             return visConCntrl;

@@ -23,8 +23,8 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             Init();
 
             // Keeps the labels in step with the active language while the dialog is open.
-            ExecutorUIController.Instance.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(ExecutorUIController_PropertyChnaged);
-            Closed += (sender, e) => ExecutorUIController.Instance.PropertyChanged -= ExecutorUIController_PropertyChnaged;
+            ExecutorUIController.Instance.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(ExecutorUIController_PropertyChanged);
+            Closed += (sender, e) => ExecutorUIController.Instance.PropertyChanged -= ExecutorUIController_PropertyChanged;
         }
 
         public int StartIndex { get; set; }
@@ -52,14 +52,13 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             try
             {
                 bool ret = true;
-                string[] inputArray = inputString.Split(',');
                 if (ret == true)
                 {
                     bool retFlag = true;
-                    string[] inputArrayy = inputString.Split(',');
-                    AsciiInputArray = new byte[inputArrayy.Length];
+                    string[] inputArray = inputString.Split(',');
+                    AsciiInputArray = new byte[inputArray.Length];
                     int i = 0;
-                    foreach (string item in inputArrayy)
+                    foreach (string item in inputArray)
                     {
                         int num = 0;
                         retFlag = int.TryParse(item, out num);
@@ -151,7 +150,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             }
         }
 
-        private void ExecutorUIController_PropertyChnaged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void ExecutorUIController_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {   
             if (e.PropertyName == "CurrentCulture")
                 LocalizeUIControls();

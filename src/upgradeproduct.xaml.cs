@@ -58,7 +58,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
             }
             // The window subscribes to the singleton controller, so the controller keeps a
             // reference to it through this handler.
-            ExecutorUIController.Instance.PropertyChanged += ExecutorUIController_PropertyChnaged;
+            ExecutorUIController.Instance.PropertyChanged += ExecutorUIController_PropertyChanged;
 
         }
 
@@ -66,7 +66,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         /// Only culture changes are handled. The labels are re-read from the localization
         /// resources.
         /// </summary>
-        private void ExecutorUIController_PropertyChnaged(object sender, PropertyChangedEventArgs e)
+        private void ExecutorUIController_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(ExecutorUIController.Instance.CurrentCulture))
             {
