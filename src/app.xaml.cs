@@ -97,7 +97,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
                 // stays as it is and the device name stays empty.
                 if (e.Args.Length > 0)
                 {
-                    if (e.Args.Contains("auto"))
+                    if (e.Args.Contains(Constants.AUTO_START))
                     {
                         ExecutorApplicationSettings.Instance.ExecutionMode = "Run";
                     }
@@ -273,8 +273,7 @@ namespace EVRELIO.EXECUTOR.Subsystem.Workspace.PL
         private static void InitializeAndLoadDiagnosticLogger()
         {
             // Created if absent so the logger configuration has a folder to write to.
-            var diagnosticLogExecutorSubsystemFolderPath = string.Empty;
-            diagnosticLogExecutorSubsystemFolderPath = ExecutorFilePathBuilder.GetDiagnosticLogsExecutorSubsystemFolderPath();
+            var diagnosticLogExecutorSubsystemFolderPath = ExecutorFilePathBuilder.GetDiagnosticLogsExecutorSubsystemFolderPath();
             var executorLoggerConfigurationFilePath = ExecutorFilePathBuilder.GetExecutorLoggerConfigurationFilePath();
             if (!Directory.Exists(diagnosticLogExecutorSubsystemFolderPath))
             {

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Management;
 using System.Runtime.InteropServices;
+using EVRELIO.EXECUTOR.Subsystem.Workspace.PL;
 
 namespace EVRELIO.EXECUTOR.Utilities
 {
@@ -64,7 +65,7 @@ namespace EVRELIO.EXECUTOR.Utilities
         /// </summary>
         private static string GetExecutionMode(string[] args)
         {
-            return args.Length == 2 && !args.Contains("auto") ? "Simulation" : "Run";
+            return args.Length == 2 && !args.Contains(Constants.AUTO_START) ? "Simulation" : "Run";
         }
 
         /// <summary>
